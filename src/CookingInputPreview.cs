@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using ValheimMods.Common.InputSelection;
 using Object = UnityEngine.Object;
 
 namespace CookFromStorage;
