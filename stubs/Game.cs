@@ -194,7 +194,6 @@ public class CookingStation : MonoBehaviour
     public class ItemMessage
     {
         public ItemDrop m_item;
-        public string m_message;
     }
 
     /// <summary>Collects done food, else inserts a cookable item from the user's inventory.</summary>

@@ -58,7 +58,7 @@ public sealed class InputPickerRegistration
     {
         if (_disposed || !_controls.Enabled())
             return;
-        if (!_open || _snapshot == null)
+        if (!_open)
         {
             if (_controls.Hint() is { } hint)
                 GUI.Label(new Rect(Screen.width / 2f - 150f, Screen.height - 160f, 300f, 24f), hint);
