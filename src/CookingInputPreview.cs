@@ -21,8 +21,8 @@ internal static class CookingInputPreview
         if (station == null)
         {
             var cooking = hover.GetComponentInParent<CookingStation>();
-            var switch_ = hover.GetComponentInParent<Switch>();
-            if (cooking == null || switch_ != cooking.m_addFoodSwitch) return null;
+            var hoveredSwitch = hover.GetComponentInParent<Switch>();
+            if (cooking == null || hoveredSwitch != cooking.m_addFoodSwitch) return null;
             station = cooking;
         }
         return CookingInputSelection.Supports(station) &&
