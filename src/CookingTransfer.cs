@@ -159,16 +159,16 @@ namespace CookFromStorage
 
             // GetFreeSlot returns -1 once the station is full. Otherwise the first free index
             // rises as slots fill, for example from 2 to 3.
-            int freeSlotsBefore = station.GetFreeSlot();
+            int freeSlotBefore = station.GetFreeSlot();
             bool transferred = StorageInputTransfer.ConsumeOne(container, inventory, player, item, "Cooking station", () =>
                 CanUse(station, player)
-                && station.GetFreeSlot() == freeSlotsBefore
+                && station.GetFreeSlot() == freeSlotBefore
                 && (!station.m_requireFire || station.IsFireLit())
                 && station.IsItemAllowed(prefabName),
                 () => station.RPC_AddItem(player.GetPlayerID(), prefabName, false),
                 () => {
-                    int freeSlotsAfter = station.GetFreeSlot();
-                    return freeSlotsAfter == -1 || freeSlotsAfter > freeSlotsBefore;
+                    int freeSlotAfter = station.GetFreeSlot();
+                    return freeSlotAfter == -1 || freeSlotAfter > freeSlotBefore;
                 });
             return transferred ? TransferResult.Transferred : TransferResult.Failed;
         }
