@@ -9,6 +9,7 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
+using ValheimMods.Common;
 using ValheimMods.Common.Crafting;
 using ValheimMods.Common.InputSelection;
 using Object = UnityEngine.Object;
@@ -56,7 +57,7 @@ public sealed partial class CookFromStoragePlugin : BaseUnityPlugin
             "Storage radius",
             20f,
             new ConfigDescription(StorageRadiusDescription,
-                new AcceptableValueRange<float>(1f, 100f)));
+                new AcceptableValueRange<float>(StorageRange.Minimum, StorageRange.Maximum)));
 
         _automaticIngredients = Config.Bind(
             "Automation",

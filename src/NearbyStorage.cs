@@ -8,7 +8,7 @@ namespace CookFromStorage
     {
         private static readonly ContainerRegistry _registry = new();
 
-        internal static float Radius => ValheimMods.Common.StorageRange.Clamp(CookFromStoragePlugin.StorageRadius);
+        internal static float Radius => StorageRange.Clamp(CookFromStoragePlugin.StorageRadius);
 
         internal static void Initialize()
         {
